@@ -1,0 +1,28 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+namespace EvneDor.MiderelTrollRace2.StoreItems
+{
+   /// <summary>
+   /// Invincibility upgrade; "Level" is handled here and again in the base.
+   /// </summary>
+   public class InvincibilityUpgrade : GenericUpgrade
+   {
+
+      #region Serialisation
+      protected override void SerialiseMembers(Dictionary<string, object> json)
+      {
+         base.SerialiseMembers(json);
+         json["$classname"] = "EvneDor.MiderelTrollRace2.StoreItems.InvincibilityUpgrade";
+
+         json["Level"] = Level;
+      }
+      public override void Deserialise(Dictionary<string, object> json)
+      {
+         Level = (int)json.GetValueOrDefault<long>("Level", default(long));
+
+         base.Deserialise(json);
+      }
+      #endregion
+   }
+}

@@ -1,0 +1,28 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+namespace EvneDor.MiderelTrollRace2.StoreItems
+{
+   /// <summary>
+   /// Skateboard reward; "Count" is written and read here and in the base.
+   /// </summary>
+   public class SkateboardRewardPackage : GenericRewardPackage
+   {
+
+      #region Serialisation
+      protected override void SerialiseMembers(Dictionary<string, object> json)
+      {
+         base.SerialiseMembers(json);
+         json["$classname"] = "EvneDor.MiderelTrollRace2.StoreItems.SkateboardRewardPackage";
+
+         json["Count"] = Count;
+      }
+      public override void Deserialise(Dictionary<string, object> json)
+      {
+         Count = (int)json.GetValueOrDefault<long>("Count", default(long));
+
+         base.Deserialise(json);
+      }
+      #endregion
+   }
+}
