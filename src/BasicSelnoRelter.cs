@@ -39,6 +39,11 @@ namespace EvneDor
         public string ClientLocale = null;
         protected ConnectivityMonitor connectivityMonitor;
 
+        public ConnectivityMonitor Monitor
+        {
+            get { return connectivityMonitor; }
+        }
+
         protected string m_ForcedEndPoint = null;
 
         public delegate void HttpErrorCallbackDelegate(WWW www);

@@ -192,7 +192,8 @@ namespace EvneDor.Analytics.Manager
                         {
                             for (int lParam = 0; lParam < m_Pending.Count; lParam++)
                             {
-                                sw.WriteLine(m_Pending[lParam].Serialise());
+                                // Serialise breaks lines between fields; the cache keeps one event a line.
+                                sw.WriteLine(m_Pending[lParam].Serialise().Replace("\r\n", " "));
                             }
                             m_Pending.Clear();
                         }

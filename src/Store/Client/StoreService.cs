@@ -6,13 +6,8 @@ using EvneDor.Store.Client;
 using EvneDor.Store.Core;
 using EvneDor.Store.RewardCode;
 using EvneDor.Store.FlashSales;
-using EvneDor.Store.Tournaments;
-using EvneDor.Common.SanityCheck;
 using EvneDor.UserAccount.Common;
-using EvneDor.UserAccount.Facebook;
 using EvneDor.UserAccount;
-using EvneDor.UserAccount.PlayerAccountSystem;
-using EvneDor.Generic.SystemText;
 
 
 namespace EvneDor.Store.Client { 
