@@ -71,6 +71,8 @@ namespace SelnoRelServer
             string path = request.Url.AbsolutePath;
             lock (Data)
             {
+                long? maintenance = (long?)Data["maintenanceStartTime"];
+                if (maintenance.HasValue) response.AddHeader("maintenancepending", maintenance.Value.ToString());
                 if (path == "/api" && request.HttpMethod == "POST") return AnswerApi(request, response);
                 if (path == "/servertime")
                     return Text((DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + ((long?)Data["clockOffsetMillis"] ?? 0)).ToString());
@@ -107,8 +109,6 @@ namespace SelnoRelServer
 
             Dictionary<string, string> headers = request.Headers.AllKeys.ToDictionary(name => name.ToLowerInvariant(), name => request.Headers[name]);
             long? maintenance = (long?)Data["maintenanceStartTime"];
-            if (maintenance.HasValue) response.AddHeader("maintenancepending", maintenance.Value.ToString());
-
             JsonArray replies = new JsonArray();
             foreach (JsonNode item in JsonNode.Parse(body)["r"].AsArray())
             {
