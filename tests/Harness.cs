@@ -1,12 +1,14 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using System.Threading;
 using EvneDor;
 using UnityEngine;
+using Xunit;
 
 /// <summary>
 /// Read by SelnoRelterManager as a game's build settings; tests may change the values.
@@ -79,6 +81,20 @@ public class Harness : IDisposable
             Thread.Sleep(5);
         }
         return condition();
+    }
+
+    /// <summary>The requests of the class that the server received, in order.</summary>
+    public JsonObject[] Received(string classname)
+    {
+        lock (Server.Data) return Server.Received.Select(received => received.Key).Where(request => (string)request["$classname"] == classname).ToArray();
+    }
+
+    /// <summary>Sends the request and plays frames until its reply or error is in.</summary>
+    public static T Send<T>(BasicSelnoRelter netter, T request) where T : SelnoRelRequest
+    {
+        netter.Send(request);
+        Assert.True(PlayUntil(() => request.selnorelResponse != null || request.selnorelError != null));
+        return request;
     }
 
     public static void PlayFrames(int count)

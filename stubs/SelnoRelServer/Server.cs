@@ -20,8 +20,8 @@ namespace SelnoRelServer
         /// <summary>The data the replies are computed from; a test may change it while running.</summary>
         public JsonObject Data { get; private set; }
 
-        /// <summary>Each request received on /api: its class and the request's headers.</summary>
-        public List<KeyValuePair<string, Dictionary<string, string>>> Received = new List<KeyValuePair<string, Dictionary<string, string>>>();
+        /// <summary>Each request received on /api, with the headers it came with.</summary>
+        public List<KeyValuePair<JsonObject, Dictionary<string, string>>> Received = new List<KeyValuePair<JsonObject, Dictionary<string, string>>>();
 
         public string Address { get; private set; }
 
@@ -114,7 +114,7 @@ namespace SelnoRelServer
             {
                 string classname = (string)item["$classname"];
                 Console.WriteLine("request " + classname);
-                Received.Add(new KeyValuePair<string, Dictionary<string, string>>(classname, headers));
+                Received.Add(new KeyValuePair<JsonObject, Dictionary<string, string>>(item.AsObject(), headers));
                 replies.Add(maintenance.HasValue && maintenance.Value <= DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()
                     ? Reply("EvneDor.MaintenanceModeActiveError", "message", "Server is under maintenance", "localisedMessage", "Server is under maintenance")
                     : Answer(classname, item.AsObject(), headers));
