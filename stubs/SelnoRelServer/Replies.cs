@@ -14,7 +14,7 @@ namespace SelnoRelServer
         // Sessions handed out: session id to the anonymous identifier it was made for.
         private readonly Dictionary<string, string> sessions = new Dictionary<string, string>();
 
-        private JsonObject Answer(string classname, JsonObject request, Dictionary<string, string> headers)
+        private JsonObject ReplyTo(string classname, JsonObject request, Dictionary<string, string> headers)
         {
             switch (classname)
             {

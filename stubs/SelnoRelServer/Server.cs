@@ -117,7 +117,7 @@ namespace SelnoRelServer
                 Received.Add(new KeyValuePair<JsonObject, Dictionary<string, string>>(item.AsObject(), headers));
                 replies.Add(maintenance.HasValue && maintenance.Value <= DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()
                     ? Reply("EvneDor.MaintenanceModeActiveError", "message", "Server is under maintenance", "localisedMessage", "Server is under maintenance")
-                    : Answer(classname, item.AsObject(), headers));
+                    : ReplyTo(classname, item.AsObject(), headers));
             }
 
             byte[] reply = Encoding.UTF8.GetBytes(new JsonObject { ["r"] = replies }.ToJsonString());
