@@ -42,7 +42,7 @@ public class GameRequestTests
             AnalyticsManager.LogEvent("Offline", new Dictionary<string, object> { { "note", "a\r\nb" } });
             AnalyticsManager.LogEvent("StillOffline");
             Harness.PlayFrames(2);
-            string cache = Path.Combine(harness.Folder, "FuzzyAnalytics.log");
+            string cache = Path.Combine(Application.persistentDataPath, "FuzzyAnalytics.log");
             Assert.Equal(2, File.ReadAllLines(cache).Length);
 
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;

@@ -44,6 +44,7 @@ public class Harness : IDisposable
     {
         Directory.CreateDirectory(Path.Combine(Folder, "Resources", "PreCache"));
         Application.dataPath = Folder;
+        Directory.CreateDirectory(Application.persistentDataPath = Path.Combine(Folder, "Persistent"));
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         PlayerPrefs.FilePath = Path.Combine(Folder, "PlayerPrefs.json");
         BuildConfig.UseDevServer = "true";

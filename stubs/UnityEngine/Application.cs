@@ -18,6 +18,7 @@ namespace UnityEngine
         public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
         public static bool isPlaying = true;
         public static string dataPath = Environment.CurrentDirectory;
+        public static string persistentDataPath = Environment.CurrentDirectory;
         public static NetworkReachability internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
     }
 

@@ -74,7 +74,7 @@ namespace EvneDor.Analytics.Manager
         {
             // Reinitialising discards events pending in memory and starts a fresh session.
             m_Pending = new List<Events.EventLog>();
-            m_OfflineCacheFile = Path.Combine(Application.dataPath, "FuzzyAnalytics.log");
+            m_OfflineCacheFile = Path.Combine(Application.persistentDataPath, "FuzzyAnalytics.log");
             m_PrevConnectionState = false;
             m_SelnoRelOptions = new BasicSelnoRelter.Options();
 
