@@ -29,12 +29,12 @@ public class GameRequestTests
     {
         using (var harness = new Harness())
         {
+            // Logged before the session reply: held in memory, then sent with the session's ID.
             AnalyticsManager.Initialise("1.0.0", "player", new[] { harness.Endpoint }, 5);
-            Assert.True(Harness.PlayUntil(() => harness.Received(SessionStart).Length == 1 && SelnoRelWWWSpool.Count == 0));
-
             AnalyticsManager.LogEvent("Jump", new Dictionary<string, object> { { "height", 2 } });
             AnalyticsManager.LogEvent("Land");
             Assert.True(Harness.PlayUntil(() => harness.Received(EventLog).Length == 2));
+            Assert.Single(harness.Received(SessionStart));
             Assert.Equal(harness.Received(EventLog)[0]["SessionId"].ToString(), harness.Received(EventLog)[1]["SessionId"].ToString());
             Assert.NotEqual("FAS_NULL", harness.Received(EventLog)[0]["SessionId"].ToString());
 

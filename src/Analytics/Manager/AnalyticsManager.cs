@@ -110,6 +110,8 @@ namespace EvneDor.Analytics.Manager
                     // The reply is cast with as, so a response of another type leaves response
                     // null and this line throws.
                     m_SessionId = response.SessionId;
+                    // Events cached while the session was pending are read back to go out with it.
+                    _OnConnectionUp();
                     if (m_SessionId.Equals(NULL_SESSION_ID)) {
                         _LogError("Error: Server responded with null session ID, unable to start analytics session.");
                     }
@@ -143,7 +145,7 @@ namespace EvneDor.Analytics.Manager
         public static void LogEvent(string lEventKey, Dictionary<string, object> lParameters = null)
         {
             // Events carry the session ID current at the moment they are logged, which can be the
-            // null marker.
+            // null marker until the session reply; Update fills it in before sending.
             m_Pending.Add(new EvneDor.Analytics.Events.EventLog(m_SessionId, _GetNowTimestamp(), lEventKey, lParameters));
         }
 
@@ -177,6 +179,11 @@ namespace EvneDor.Analytics.Manager
             {
                 if (currentConnectionState && !m_SessionId.Equals(NULL_SESSION_ID))
                 {
+                    // Events logged before the session reply take its ID now.
+                    foreach (Events.EventLog pendingEvent in m_Pending)
+                    {
+                        if (pendingEvent.SessionId == NULL_SESSION_ID) pendingEvent.SessionId = m_SessionId;
+                    }
                     // Events are sent as one batch and cleared immediately; a failed send does not
                     // put them back.
                     m_SelnoRel.Send((SelnoRelRequest[])m_Pending.ToArray(), m_SelnoRelOptions);
