@@ -311,14 +311,12 @@ namespace EvneDor
                     // Have we been timed out?
                     if (timedOut == true)
                     {
-                        // A timeout skips the response hooks entirely, so request completion
-                        // callbacks never run for a timed-out batch.
+                        // A timed-out batch goes on to the response hook and callbacks like an
+                        // HTTP error.
                         HandleTimeout(www, requests, options);
-                        return;
                     }
-
                     // Handle requests
-                    if (string.IsNullOrEmpty(www.error))
+                    else if (string.IsNullOrEmpty(www.error))
                     {
                         HandleResponses(www, requests, options);
                     }

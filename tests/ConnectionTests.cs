@@ -95,10 +95,11 @@ public class ConnectionTests
             Assert.True(Harness.PlayUntil(() => SelnoRelWWWSpool.Count == 0));
             netter.endPointUrls = new List<string> { "127.0.0.1:" + ((IPEndPoint)silentServer.LocalEndpoint).Port };
             netter.RequestTimeout = 0.3f;
-            var request = new GetStoreFronts();
+            bool completed = false;
+            var request = new GetStoreFronts { selnorelRequestCompleteCallback = done => completed = true };
             netter.Send(request, new BasicSelnoRelter.Options { networkErrorAsSelnoRelError = true });
 
-            Assert.True(Harness.PlayUntil(() => request.selnorelError != null));
+            Assert.True(Harness.PlayUntil(() => completed));
             Assert.Equal("Timed Out", request.selnorelError.message);
             silentServer.Stop();
         }
