@@ -71,8 +71,8 @@ namespace EvneDor
                 // before the session refresh starts.
                 AnonymousIdentifier = Identifier;
 
-                // With no primary monitor the identifier still changes, but neither
-                // OnAnonymousIdentifierChanged nor the completion callback is invoked.
+                // With no primary monitor there is no session to refresh, so the change and the
+                // completion are reported at once.
                 if (ConnectivityMonitor.Primary != null)
                 {
                     ConnectivityMonitor.Primary.Monitor.RefreshSession((req) =>
@@ -85,6 +85,14 @@ namespace EvneDor
                             newIdentifierProcessComplete();
                         }
                     });
+                }
+                else
+                {
+                    if (OnAnonymousIdentifierChanged != null)
+                        OnAnonymousIdentifierChanged();
+
+                    if (newIdentifierProcessComplete != null)
+                        newIdentifierProcessComplete();
                 }
             }
             // identifies are equal so nothing needs to be done

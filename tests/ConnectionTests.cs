@@ -199,6 +199,11 @@ public class ConnectionTests
             // The same identifier again: only the completion runs.
             AnonymousIdentifierManager.OnSocialNetworkLogin(AnonymousIdentifierManager.AnonymousIdentifier, () => log.Add("same"));
             Assert.Equal(new[] { "changed", "complete", "same" }, log);
+
+            // With no primary connection a new identifier is reported at once.
+            UnityEngine.Object.Destroy(UnityEngine.Object.FindObjectOfType<SelnoRelterManager>().gameObject);
+            AnonymousIdentifierManager.OnSocialNetworkLogin("other-id", () => log.Add("offline"));
+            Assert.Equal(new[] { "changed", "complete", "same", "changed", "offline" }, log);
             AnonymousIdentifierManager.OnAnonymousIdentifierChanged = null;
         }
     }
