@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using System.Linq;
 using System.Text;
@@ -52,7 +53,7 @@ namespace EvneDor
             {
                 // Floats are widened to double before Append, so the text shows the double value
                 // of the float rather than the float's own shortest form.
-                output.Append((double)(float)value);
+                output.Append(((double)(float)value).ToString(CultureInfo.InvariantCulture));
                 return;
             }
 
@@ -112,7 +113,7 @@ namespace EvneDor
             }
 
             // Everything else...
-            output.Append(value);
+            output.Append(Convert.ToString(value, CultureInfo.InvariantCulture));
         }
 
         public string Serialise()

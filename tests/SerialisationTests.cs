@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using EvneDor;
 using EvneDor.Elrotra.StoreItems;
@@ -96,9 +97,13 @@ public class SerialisationTests
     {
         var value = new Nested
         {
-            Value = new object[] { "q\"b\\n\n\t", 1.5f, true, null, new Dictionary<string, object> { { "k", 7L } }, new Nested { Value = new List<object> { 2 } } },
+            Value = new object[] { "q\"b\\n\n\t", 1.5f, true, null, new Dictionary<string, object> { { "k", 7L } }, new Nested { Value = new List<object> { 2 } }, 2.25 },
         };
+        // A device locale with a decimal comma leaves the JSON's numbers as they are.
+        CultureInfo locale = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         string json = value.Serialise();
+        CultureInfo.CurrentCulture = locale;
 
         var parsed = (List<object>)((Dictionary<string, object>)Json.Deserialize(json))["Value"];
         Assert.Equal("q\"b\\n\n\t", parsed[0]);
@@ -107,6 +112,7 @@ public class SerialisationTests
         Assert.Null(parsed[3]);
         Assert.Equal(7L, ((Dictionary<string, object>)parsed[4])["k"]);
         Assert.Equal(new List<object> { 2L }, ((Dictionary<string, object>)parsed[5])["Value"]);
+        Assert.Equal(2.25, parsed[6]);
         Assert.Throws<Exception>(() => new Nameless().Serialise());
     }
 
