@@ -137,9 +137,10 @@ namespace EvneDor
         {
             Debug.LogWarning("SelnoRelterManager is being destroyed, cleaning up associated SelnoRelters.");
 
-            // Every connection is torn down with the manager, so a replacement manager must
-            // reinitialise them rather than reuse them.
-            if (m_SelnorelConnections != null && m_SelnorelConnections.GetSelnoRelterCount() > 0)
+            // Every connection is torn down with the singleton, so a replacement manager must
+            // reinitialise them rather than reuse them; a destroyed duplicate leaves the shared
+            // definitions alone.
+            if (this == m_Instance && m_SelnorelConnections != null && m_SelnorelConnections.GetSelnoRelterCount() > 0)
             {
                 for (int lParam = 0; lParam < m_SelnorelConnections.GetSelnoRelterCount(); lParam++)
                 {

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using EvneDor;
 using UnityEngine;
 using Xunit;
@@ -37,6 +38,13 @@ public class ManagerTests
             // Frames tick the connections: the primary one polls the server, then starts its session.
             Assert.True(Harness.PlayUntil(() => manager["Game"].Session != null));
             Assert.Null(manager["Social"].Session);
+
+            // A scene's duplicate with the definitions asset assigned is destroyed on waking; its
+            // OnDestroy, run again here over the shared asset, leaves the connections alive.
+            SelnoRelterManager duplicate = new GameObject("Scene").AddComponent<SelnoRelterManager>();
+            typeof(SelnoRelterManager).GetField("m_SelnorelConnections", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(duplicate, Resources.Load<SelnoRelterDefinitions>("SelnoRelterDefinitions"));
+            typeof(SelnoRelterManager).GetMethod("OnDestroy", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(duplicate, null);
+            Assert.Same(manager["Game"], ConnectivityMonitor.Primary);
 
             Object.Destroy(manager.gameObject);
             Assert.Null(ConnectivityMonitor.Primary);
