@@ -55,6 +55,7 @@ namespace EvneDor
             var identifierBytes = new byte[30];
             var RNG = new RNGCryptoServiceProvider();
             RNG.GetBytes(identifierBytes);
+            RNG.Dispose();
 
             _anonymousIdentifier = System.Convert.ToBase64String(identifierBytes);
 

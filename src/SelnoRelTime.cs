@@ -35,9 +35,9 @@ namespace EvneDor
                 return _serverDeltaMillis;
 		    }
             set {
-                // Only writes PlayerPrefs when the value changes, which avoids a disk save on
-                // every sync.
-                if (value != _serverDeltaMillis)
+                // Only writes PlayerPrefs when the value differs from the stored one, which avoids
+                // a disk save on every sync.
+                if (value != ServerDeltaMillis)
                 {
                     PlayerPrefs.SetString(CACHED_DELTA_KEY, value.ToString());
 				    PlayerPrefs.Save();

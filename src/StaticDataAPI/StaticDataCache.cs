@@ -31,6 +31,7 @@ namespace EvneDor.StaticDataAPI
         if (lPreCache == null)
         {
           Debug.LogError("[StaticDataCache] There is a problem with the PreCache. Please resolve by using MenuItem(Fuzzy Tools/SelnoRel/Generate StaticData PreCache).");
+          callback(new SelnoRelError { message = "No pre-cache for " + SectorName }, null, false);
           return;
         }
 

@@ -73,7 +73,7 @@ namespace EvneDor.StaticDataAPI
 
       private void Start()
       {
-        if (!Managers.ContainsValue(this))
+        if (!Managers.ContainsKey(m_ManagerName))
         {
           Managers.Add(m_ManagerName, this);
         }
