@@ -66,11 +66,11 @@ namespace EvneDor
 
                 if (m_SelnorelConnections != null)
                 {
-                    for (int lParam = 0; lParam < m_SelnorelConnections.GetSelnoRelterCount(); lParam++)
+                    for (int lIndex = 0; lIndex < m_SelnorelConnections.GetSelnoRelterCount(); lIndex++)
                     {
-                        if (m_SelnorelConnections.GetSelnoRelter(lParam).m_SelnoRelter != null)
+                        if (m_SelnorelConnections.GetSelnoRelter(lIndex).m_SelnoRelter != null)
                         {
-                            m_SelnorelConnections.GetSelnoRelter(lParam).m_SelnoRelter.EncryptionEnabled = m_UseEncryption;
+                            m_SelnorelConnections.GetSelnoRelter(lIndex).m_SelnoRelter.EncryptionEnabled = m_UseEncryption;
                         }
                     }
                 }
@@ -125,9 +125,9 @@ namespace EvneDor
                 // ticked before Init has been called on them.
                 if (m_SelnorelConnections != null && m_SelnorelConnections.GetSelnoRelterCount() > 0)
                 {
-                    for (int lParam = 0; lParam < m_SelnorelConnections.GetSelnoRelterCount(); lParam++)
+                    for (int lIndex = 0; lIndex < m_SelnorelConnections.GetSelnoRelterCount(); lIndex++)
                     {
-                        m_SelnorelConnections.GetSelnoRelter(lParam).m_SelnoRelter.Update();
+                        m_SelnorelConnections.GetSelnoRelter(lIndex).m_SelnoRelter.Update();
                     }
                 }
             }
@@ -142,10 +142,10 @@ namespace EvneDor
             // definitions alone.
             if (this == m_Instance && m_SelnorelConnections != null && m_SelnorelConnections.GetSelnoRelterCount() > 0)
             {
-                for (int lParam = 0; lParam < m_SelnorelConnections.GetSelnoRelterCount(); lParam++)
+                for (int lIndex = 0; lIndex < m_SelnorelConnections.GetSelnoRelterCount(); lIndex++)
                 {
-                    Debug.LogWarning("Destroying SelnoRelter: " + m_SelnorelConnections.GetSelnoRelter(lParam).Name);
-                    m_SelnorelConnections.GetSelnoRelter(lParam).m_SelnoRelter.Destroy();
+                    Debug.LogWarning("Destroying SelnoRelter: " + m_SelnorelConnections.GetSelnoRelter(lIndex).Name);
+                    m_SelnorelConnections.GetSelnoRelter(lIndex).m_SelnoRelter.Destroy();
                 }
             }
         }
@@ -224,9 +224,9 @@ namespace EvneDor
 
                 // Each connection receives the settings resolved above, so they must be set before
                 // this loop runs.
-                for (int lParam = 0; lParam < m_SelnorelConnections.GetSelnoRelterCount(); lParam++)
+                for (int lIndex = 0; lIndex < m_SelnorelConnections.GetSelnoRelterCount(); lIndex++)
                 {
-                    m_SelnorelConnections.GetSelnoRelter(lParam).Init(this, AppVersion, ClientBuildType, UsingEncryption, UseDevServer);
+                    m_SelnorelConnections.GetSelnoRelter(lIndex).Init(this, AppVersion, ClientBuildType, UsingEncryption, UseDevServer);
                 }
                 
                 m_Initialized = true;
@@ -248,12 +248,12 @@ namespace EvneDor
                 if (string.IsNullOrEmpty(lName))
                     return m_SelnorelConnections.GetSelnoRelter(0).m_SelnoRelter;
 
-                for (int lParam = 0; lParam < m_SelnorelConnections.GetSelnoRelterCount(); lParam++)
+                for (int lIndex = 0; lIndex < m_SelnorelConnections.GetSelnoRelterCount(); lIndex++)
                 {
                     // The name match is exact and case-sensitive, and the first match wins when
                     // names repeat.
-                    if (m_SelnorelConnections.GetSelnoRelter(lParam).Name.Equals(lName))
-                        return m_SelnorelConnections.GetSelnoRelter(lParam).m_SelnoRelter;
+                    if (m_SelnorelConnections.GetSelnoRelter(lIndex).Name.Equals(lName))
+                        return m_SelnorelConnections.GetSelnoRelter(lIndex).m_SelnoRelter;
                 }
             }
 

@@ -197,10 +197,10 @@ namespace EvneDor.Analytics.Manager
                     {
                         using (StreamWriter sw = File.AppendText(m_OfflineCacheFile))
                         {
-                            for (int lParam = 0; lParam < m_Pending.Count; lParam++)
+                            for (int lIndex = 0; lIndex < m_Pending.Count; lIndex++)
                             {
                                 // Serialise breaks lines between fields; the cache keeps one event a line.
-                                sw.WriteLine(m_Pending[lParam].Serialise().Replace("\r\n", " "));
+                                sw.WriteLine(m_Pending[lIndex].Serialise().Replace("\r\n", " "));
                             }
                             m_Pending.Clear();
                         }
@@ -257,8 +257,8 @@ namespace EvneDor.Analytics.Manager
             {
                 // Each line holds one serialised event, in the same format as the write in Update.
                 string[] localEvents = File.ReadAllLines(m_OfflineCacheFile);
-                for (int lParam = 0; lParam < localEvents.Length; lParam++) {
-                    m_Pending.Add(EvneDor.Analytics.Events.EventLog.FromJson(localEvents[lParam]));
+                for (int lIndex = 0; lIndex < localEvents.Length; lIndex++) {
+                    m_Pending.Add(EvneDor.Analytics.Events.EventLog.FromJson(localEvents[lIndex]));
                 }
                 // The file is deleted after loading, so events that are loaded but not yet sent
                 // live only in memory.
