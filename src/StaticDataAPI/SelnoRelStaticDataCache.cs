@@ -155,14 +155,14 @@ namespace EvneDor.StaticDataAPI
             return;
           }
           
-          var req_ = nakedRequest.selnorelResponse as GetStaticDataTimeStampResponse;
+          var response = nakedRequest.selnorelResponse as GetStaticDataTimeStampResponse;
 
-          if (req_.VariationName != m_KnownVariationName)
+          if (response.VariationName != m_KnownVariationName)
           {
-            Debug.LogWarning("[StaticDataCache] WARNING Incoming timestamp variation '" + req_.VariationName + "' differs from client's shipped variation '" + m_KnownVariationName + "'.");
+            Debug.LogWarning("[StaticDataCache] WARNING Incoming timestamp variation '" + response.VariationName + "' differs from client's shipped variation '" + m_KnownVariationName + "'.");
           }
 
-          callback( null, req_.TimeStamp );
+          callback( null, response.TimeStamp );
         };
       }
 
@@ -181,14 +181,14 @@ namespace EvneDor.StaticDataAPI
             return;
           }
 
-          var req_ = nakedRequest.selnorelResponse as GetStaticDataResponse;
+          var response = nakedRequest.selnorelResponse as GetStaticDataResponse;
 
-          if (req_.VariationName != m_KnownVariationName)
+          if (response.VariationName != m_KnownVariationName)
           {
-            Debug.LogWarning("[StaticDataCache] WARNING Incoming staticdata variation '" + req_.VariationName + "' differs from client's shipped variation '" + m_KnownVariationName + "'.");
+            Debug.LogWarning("[StaticDataCache] WARNING Incoming staticdata variation '" + response.VariationName + "' differs from client's shipped variation '" + m_KnownVariationName + "'.");
           }
           
-          callback( null, req_ );
+          callback( null, response );
         };
 
       }
