@@ -454,7 +454,7 @@ namespace EvneDor
                 else
                 {
                     requests[i].selnorelError = null;
-                    requests[i].selnorelResponse = (SelnoRelResponse)obj;
+                    requests[i].selnorelResponse = obj;
                 }
 
                 i++;

@@ -57,9 +57,7 @@ namespace EvneDor
         {
             get
             {
-                int wwwQueueCount = wwwQueue.Count;
-                int currentTaskCount = (currentTask == null ? 0 : 1);
-                return wwwQueueCount + currentTaskCount;
+                return wwwQueue.Count + (currentTask == null ? 0 : 1);
             }
         }
 

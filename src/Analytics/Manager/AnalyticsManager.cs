@@ -152,9 +152,7 @@ namespace EvneDor.Analytics.Manager
         
         private static long _GetNowTimestamp()
         {
-            DateTime nowTime = DateTime.Now;
-            nowTime = nowTime.ToUniversalTime();
-            return (long)nowTime.Subtract(Epoch).TotalMilliseconds;
+            return (long)DateTime.Now.ToUniversalTime().Subtract(Epoch).TotalMilliseconds;
         }
 
         #region Monobehaviour_Functions
@@ -186,7 +184,7 @@ namespace EvneDor.Analytics.Manager
                     }
                     // Events are sent as one batch and cleared immediately; a failed send does not
                     // put them back.
-                    m_SelnoRel.Send((SelnoRelRequest[])m_Pending.ToArray(), m_SelnoRelOptions);
+                    m_SelnoRel.Send(m_Pending.ToArray(), m_SelnoRelOptions);
                     m_Pending.Clear();
                 }
                 else
