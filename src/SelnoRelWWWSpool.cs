@@ -41,8 +41,8 @@ namespace EvneDor
         private static int[] endpointConnectionAttempts;
 
         private static SelnoRelWWWSpool m_Instance;
-        private static string m_MaintenancePendingMessage = "Server will go offline for maintenance in %TIMELEFT%";
-        private static string m_MaintenanceActiveMessage = "Server is currently offline for maintenance.";
+        private static string m_MaintenancePendingMessage = DEFAULT_MAINTENANCE_PENDING_MESSAGE;
+        private static string m_MaintenanceActiveMessage = DEFAULT_MAINTENANCE_ACTIVE_MESSAGE;
 
         private const string DEFAULT_MAINTENANCE_PENDING_MESSAGE = "Server will go offline for maintenance in %TIMELEFT%";
         private const string DEFAULT_MAINTENANCE_ACTIVE_MESSAGE = "Server is currently offline for maintenance.";
